@@ -1,7 +1,6 @@
 // Stand-in for the OLE DB classes, which Mono does not implement. It holds only the members
 // DataFunction calls and hands the work on to MariaDB through MySqlConnector.
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using MySqlConnector;
 

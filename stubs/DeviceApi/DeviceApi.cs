@@ -72,12 +72,13 @@ namespace Synchronization
         private int Answer(HttpListenerRequest request, HttpListenerResponse response)
         {
             string path = request.Url.AbsolutePath;
-            if (request.HttpMethod != "POST" || (path != BasePath + "login" && path != BasePath + "devices/sync"))
+            bool login = path == BasePath + "login";
+            if (request.HttpMethod != "POST" || (!login && path != BasePath + "devices/sync"))
             {
                 return 404;
             }
             string sessionID = request.Headers["bs-session-id"];
-            if (path.EndsWith("devices/sync") && (sessionID == null || !Sessions.ContainsKey(sessionID)))
+            if (!login && (sessionID == null || !Sessions.ContainsKey(sessionID)))
             {
                 return 401;
             }
@@ -86,7 +87,7 @@ namespace Synchronization
             try
             {
                 Dictionary<string, object> body = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(new StreamReader(request.InputStream).ReadToEnd());
-                if (path.EndsWith("login"))
+                if (login)
                 {
                     Dictionary<string, object> user = (Dictionary<string, object>)body["User"];
                     loggedIn = Login.Equals(user["login_id"]) && Password.Equals(user["password"]);
