@@ -56,8 +56,8 @@ namespace Synchronization
                     APIURL = Convert.ToString(dtAPIDetails.Rows[0]["APIURL"]);
                     Username = Convert.ToString(dtAPIDetails.Rows[0]["BiostarUsername"]);
                     Password = Convert.ToString(dtAPIDetails.Rows[0]["BiostarPassword"]);
-                    // On failure GetSessionID returns the text "error", which is stored like any
-                    // other session ID.
+                    // On failure GetSessionID returns the text "error", and the sync then sends
+                    // nothing.
                     SessionID = GetSessionID(Username, Password, APIURL);
                 }
             }
@@ -107,7 +107,7 @@ namespace Synchronization
         }
         /// <summary>
         /// Parameter order follows the procedure, because OLE DB binds by position. If the query
-        /// fails, the error is logged and Tables[0] on the empty DataSet then throws.
+        /// fails, the error is logged and thrown again.
         /// </summary>
         public DataTable GetBiostar_APIDetails(int isMainAPI)
         {
@@ -130,13 +130,14 @@ namespace Synchronization
             catch (Exception ex)
             {
                 WriteErrorToEventLog("TCV2.9SyncAttendanceService", "GetBiostar_APIDetails; Error : " + ex.ToString());
+                throw;
             }
             return dsAPIDetails.Tables[0];
         }
         /// <summary>
-        /// The CSV must have a Terminal_ReaderID column. An empty CSV sends nothing. For readers
-        /// 101 and 102 the body is { "DeviceCollection": { "total": "2", "rows": [{ "id": "101" },{
-        /// "id": "102" }]}}.
+        /// The CSV must have a Terminal_ReaderID column. An empty CSV or a failed login sends
+        /// nothing. For readers 101 and 102 the body is { "DeviceCollection": { "total": "2", "rows":
+        /// [{ "id": "101" },{ "id": "102" }]}}.
         /// </summary>
         public void SyncEmployeesWithBiostarDevices(DataTable dtAPIdetails, DataTable dtdevice)
         {
@@ -144,7 +145,7 @@ namespace Synchronization
             {
                 int TotalRows = 0;
 
-                if (dtdevice.Rows.Count > 0)
+                if (dtdevice.Rows.Count > 0 && SessionID != "error")
                 {
                     string strpostData = "";
 
@@ -277,8 +278,8 @@ namespace Synchronization
                 string ContentType = "application/json";
 
                 string postData = "{ \"User\": { \"login_id\": \""
-                                    + Username + "\", \"password\": \""
-                                    + Password + "\" }}";
+                                    + System.Web.HttpUtility.JavaScriptStringEncode(Username) + "\", \"password\": \""
+                                    + System.Web.HttpUtility.JavaScriptStringEncode(Password) + "\" }}";
 
                 ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateServerCertificate);
                 ServicePointManager.Expect100Continue = true;
@@ -313,6 +314,7 @@ namespace Synchronization
                 HttpStatusCode httpCode = httpWebRes.StatusCode;
 
                 httpSeshionID = httpWebRes.GetResponseHeader("bs-session-id");
+                httpWebRes.Close();
                 request.Abort();
 
 

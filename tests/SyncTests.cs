@@ -75,6 +75,17 @@ namespace Synchronization.Tests
         }
 
         [Fact]
+        public void LoginSendsAPasswordWithAQuoteAndABackslash()
+        {
+            StartApi("pa\"ss\\word");
+            DataRow row = new Program().GetBiostar_APIDetails(1).Rows[0];
+
+            string sessionID = new Program().GetSessionID(row["BiostarUsername"].ToString(), "pa\"ss\\word", row["APIURL"].ToString());
+
+            Assert.True(Api.Sessions.ContainsKey(sessionID));
+        }
+
+        [Fact]
         public void ShortCsvLineStopsTheRunBeforeAnyRequest()
         {
             StartApi(null);
