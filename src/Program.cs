@@ -24,17 +24,15 @@ namespace Synchronization
         DataFunction objDatafunction = new DataFunction();
         static void Main(string[] args)
         {
-            string inputSource = "";//Set the path to the CSV file which needs to be processed.
-            inputSource = System.Configuration.ConfigurationSettings.AppSettings["Path"].ToString();
+            string inputSource = System.Configuration.ConfigurationSettings.AppSettings["Path"].ToString();//Set the path to the CSV file which needs to be processed.
 
             // The CSV is read before any database or network work, so a bad file fails here and
             // nothing is logged.
             DataTable csvData = GetFileReader(inputSource);
 
-            DataTable dtAPIDetails = new DataTable();
             Program ObjBiostarDevices = new Program();
 
-            dtAPIDetails = ObjBiostarDevices.GetAPIDetails();
+            DataTable dtAPIDetails = ObjBiostarDevices.GetAPIDetails();
 
             ObjBiostarDevices.SyncEmployeesWithBiostarDevices(dtAPIDetails, csvData);
         }
@@ -115,7 +113,6 @@ namespace Synchronization
             try
             {
 
-                string StrQ = string.Empty;
                 OleDbParameter prmtag = new OleDbParameter("@tag", 'S');
                 OleDbParameter prmAPIID = new OleDbParameter("@APIID", string.Empty);
                 OleDbParameter prmAPIURL = new OleDbParameter("@APIURL", string.Empty);
@@ -155,7 +152,7 @@ namespace Synchronization
 
                     for (int i = 0; i < dtdevice.Rows.Count; i++)
                     {
-                        strpostData += '{' + " \"" + "id" + "\": " + '"' + dtdevice.Rows[i]["Terminal_ReaderID"].ToString() + '"' + " }";
+                        strpostData += "{ \"id\": \"" + dtdevice.Rows[i]["Terminal_ReaderID"].ToString() + "\" }";
                         // The separator goes between items only, so there is no trailing comma
                         // after the last row.
                         if (i != TotalRows - 1)      
@@ -164,9 +161,7 @@ namespace Synchronization
 
                     strpostData += "]}}";
 
-                    string strResponse;
-
-                    strResponse = syncEmployeesWithBiostarDevicesUsingAPI(strpostData, Username, Password, APIURL, SessionID);
+                    syncEmployeesWithBiostarDevicesUsingAPI(strpostData, Username, Password, APIURL, SessionID);
                 }
 
             }
@@ -310,8 +305,6 @@ namespace Synchronization
                 // Throws WebException for error status codes, which sends control to the catch
                 // block.
                 HttpWebResponse httpWebRes = (HttpWebResponse)request.GetResponse();
-
-                HttpStatusCode httpCode = httpWebRes.StatusCode;
 
                 httpSeshionID = httpWebRes.GetResponseHeader("bs-session-id");
                 httpWebRes.Close();
