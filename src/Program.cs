@@ -269,7 +269,7 @@ namespace Synchronization
         {
             try
             {
-                string httpSeshionID = null;
+                string httpSessionID = null;
                 string ContentType = "application/json";
 
                 string postData = "{ \"User\": { \"login_id\": \""
@@ -306,12 +306,12 @@ namespace Synchronization
                 // block.
                 HttpWebResponse httpWebRes = (HttpWebResponse)request.GetResponse();
 
-                httpSeshionID = httpWebRes.GetResponseHeader("bs-session-id");
+                httpSessionID = httpWebRes.GetResponseHeader("bs-session-id");
                 httpWebRes.Close();
                 request.Abort();
 
 
-                return httpSeshionID;
+                return httpSessionID;
             }
             catch (Exception ex)
             {
