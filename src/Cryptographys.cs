@@ -16,8 +16,7 @@ namespace Synchronization
         public static String GetDecryptedConnectionString()
         {
 
-            String strDecryptedString = ConfigurationSettings.AppSettings["ConnectionString"].ToString();
-            return strDecryptedString;
+            return ConfigurationSettings.AppSettings["ConnectionString"].ToString();
 
         }
 
@@ -43,8 +42,7 @@ namespace Synchronization
                 CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(key, IV), CryptoStreamMode.Write);
                 cs.Write(inputByteArray, 0, inputByteArray.Length);
                 cs.FlushFinalBlock();
-                Encoding encoding = Encoding.UTF8;
-                return encoding.GetString(ms.ToArray());
+                return Encoding.UTF8.GetString(ms.ToArray());
             }
             catch (Exception e)
             {
